@@ -1,0 +1,105 @@
+// Unity's part for one peer: builds the game scene as Unity loads it (a GameObject with SpielManager,
+// every [SerializeField] field filled with an object named after the field, prefabs with their
+// scripts) and starts it; RunFrames plays the frames that Unity and Mirror would run.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Mirror;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class GameScene
+{
+    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+
+    //Panel: was darin liegt
+    private static readonly string[] layout =
+    {
+        "lobbyPanel nameInputFeld hostLobbyUI playerLobbyText playerLobbyItemHolder",
+        "nameInputFeld nameInput",
+        "hostLobbyUI boardItemHolder",
+        "hostPanel hostBoardPanel hostQuestionPanel playerHostItemHolder",
+        "hostBoardPanel hostBoardHolder",
+        "hostQuestionPanel hostCategorieTxt hostWertTxt hostFrageTxt hostAntwortTXT hostQuestionImage hostLineupHolder showQuestionPanelBtn AllShowBtns decideCorrectness closeQuestionBtn endQuestionBtn",
+        "AllShowBtns showQuestionTextBtn showQuestionImageBtn showNewLineupBtn playQuestionSoundBtns showAnswerImageBtn playAnswerSoundBtns",
+        "playQuestionSoundBtns customQuestionAudio",
+        "playAnswerSoundBtns customAnswerAudio",
+        "playerPanel boardPanel questionPanel playerItemHolder",
+        "boardPanel playerBoardHolder",
+        "questionPanel categorieTxt wertTxt questionImage frageTxt antwortObj lineupHolder buzzer inputField",
+        "antwortObj antwortTXT",
+    };
+
+    private static readonly string[] hidden = { "loadingScreen", "hostPanel", "playerPanel", "nameInputFeld", "questionPanel", "hostQuestionPanel", "givePointsBtn" };
+
+    private static readonly Dictionary<string, Type> prefabs = new Dictionary<string, Type>
+    {
+        ["playerLobbyItemPrefab"] = typeof(PlayerItemScript),
+        ["playerItemPrefab"] = typeof(PlayerItemScript),
+        ["playerHostItemPrefab"] = typeof(PlayerItemScript),
+        ["boardItemPrefab"] = typeof(BoardItemScript),
+        ["headerPrefab"] = typeof(HeaderButtonScript),
+        ["questionPrefab"] = typeof(BoardButtonScript),
+        ["lineupPrefab"] = typeof(TMP_Text),
+    };
+
+    public readonly SpielManager manager;
+    public readonly Dictionary<string, object> fields = new Dictionary<string, object>();
+
+    //der Host zuerst: dann verbindet sich jeder Spieler mit ihm, dann Start
+    public GameScene(string name, bool host)
+    {
+        GameObject root = new GameObject(name);
+        manager = root.AddComponent<SpielManager>();
+        foreach (FieldInfo field in typeof(SpielManager).GetFields(Private).Where(f => f.IsDefined(typeof(SerializeField))))
+        {
+            object value;
+            if (field.FieldType == typeof(Color)) value = new Color(0, 0, 1, fields.Count / 100f);
+            else if (prefabs.TryGetValue(field.Name, out Type script)) value = ((Component)Make(field.Name, script, null)).gameObject;
+            else value = Make(field.Name, field.FieldType, root.transform);
+            fields[field.Name] = value;
+            field.SetValue(manager, value);
+        }
+        foreach (string[] panel in layout.Select(l => l.Split(' ')))
+        {
+            foreach (string child in panel.Skip(1)) Object(child).transform.SetParent(Object(panel[0]).transform);
+        }
+        if (host) NetworkServer.StartHost(manager);
+        else NetworkServer.Connect(manager);
+        typeof(SpielManager).GetMethod("Start", Private).Invoke(manager, null);
+    }
+
+    private static object Make(string name, Type type, Transform parent)
+    {
+        GameObject gameObject = new GameObject(name);
+        gameObject.transform.SetParent(parent);
+        gameObject.SetActive(!hidden.Contains(name));
+        if (type == typeof(GameObject)) return gameObject;
+        if (type == typeof(Transform))
+        {
+            gameObject.AddComponent<GridLayoutGroup>();
+            return gameObject.transform;
+        }
+        Component component = gameObject.AddComponent(type);
+        foreach (FieldInfo field in type.GetFields().Where(f => f.FieldType == typeof(GameObject) || f.FieldType.IsSubclassOf(typeof(Component))))
+            field.SetValue(component, Make(field.Name, field.FieldType, gameObject.transform));
+        return component;
+    }
+
+    public GameObject Object(string field) => fields[field] as GameObject ?? ((Component)fields[field]).gameObject;
+
+    public static bool Frame()
+    {
+        bool delivered = NetworkServer.Deliver();
+        if (!delivered) Thread.Sleep(5);
+        return MonoBehaviour.Frame() | delivered;
+    }
+
+    public static void RunFrames()
+    {
+        while (Frame()) { }
+    }
+}
