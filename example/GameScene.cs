@@ -91,6 +91,48 @@ public class GameScene
 
     public GameObject Object(string field) => fields[field] as GameObject ?? ((Component)fields[field]).gameObject;
 
+    //board <name>, tile <collum> <row>, header <collum>; give, lock <i> und score <i> <punkte> auf der Punktetafel
+    public void Click(params string[] words)
+    {
+        int.TryParse(words[1], out int i);
+        Transform scoreboard = (Transform)fields["playerHostItemHolder"];
+        PlayerItemScript player = i < scoreboard.childCount ? scoreboard.GetChild(i).GetComponent<PlayerItemScript>() : null;
+        switch (words[0])
+        {
+            case "board": Find<BoardItemScript>(b => b.nameText.text == words[1]).Click(); break;
+            case "tile": Find<BoardButtonScript>(b => b.collum == i && b.row == int.Parse(words[2])).Click(); break;
+            case "header": Find<HeaderButtonScript>(h => h.collum == i).Click(); break;
+            case "give": player.GivePoints(); break;
+            case "lock": player.LockBuzzer(); break;
+            case "score": player.punkteInput.text = words[2]; player.PunkteChanged(); break;
+            default: throw new FormatException();
+        }
+    }
+
+    private T Find<T>(Func<T, bool> match) => All(manager.transform).Select(t => t.GetComponent<T>()).First(c => c != null && match(c));
+
+    private static IEnumerable<Transform> All(Transform t) => Enumerable.Range(0, t.childCount).SelectMany(i => All(t.GetChild(i))).Prepend(t);
+
+    //was aktiv ist, mit Texten, Farben (nach den Farbfeldern benannt) und Bildgrößen
+    public void Show() => Print(manager.transform, "");
+
+    private void Print(Transform t, string indent)
+    {
+        if (!t.gameObject.activeSelf) return;
+        string line = indent + t.gameObject.name;
+        if (t.GetComponent<TMP_Text>() is TMP_Text text) line += " \"" + text.text + "\"" + Name(text.color);
+        if (t.GetComponent<TMP_InputField>() is TMP_InputField input) line += " [" + input.text + "]";
+        if (t.GetComponent<Image>() is Image image) line += Name(image.color);
+        if (t.GetComponent<RawImage>()?.texture is Texture2D texture)
+            line += " " + texture.width + "x" + texture.height + " shown " + ((RectTransform)t).sizeDelta;
+        Console.WriteLine(line);
+        for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), indent + "  ");
+    }
+
+    private string Name(Color color) =>
+        color == Color.white ? " white" : color == Color.black ? " black" : color == Color.red ? " red"
+        : fields.Where(f => f.Value.Equals(color)).Select(f => " " + f.Key).FirstOrDefault() ?? "";
+
     public static bool Frame()
     {
         bool delivered = NetworkServer.Deliver();
