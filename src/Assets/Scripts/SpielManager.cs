@@ -432,7 +432,7 @@ public class SpielManager : NetworkBehaviour, IManager
         //Punktetafel
         for (int i = 0; i < playerNames.Count; i++)
         {
-            PlayerItemScript temp = Instantiate(playerHostItemPrefab,playerHostItemHolder).GetComponent<PlayerItemScript>();
+            PlayerItemScript temp = Instantiate(playerItemPrefab,playerItemHolder).GetComponent<PlayerItemScript>();
             playerItems.Add(temp);
             temp.nameText.text = playerNames[i];
             temp.punkte.text = playerPunkte[i].ToString();
@@ -664,7 +664,7 @@ public class SpielManager : NetworkBehaviour, IManager
         else showNewLineupBtn.SetActive(false);
 
         hostFrageTxt.text = temp.question;
-        if (string.IsNullOrEmpty(temp.question)) hostFrageTxt.gameObject.SetActive(false);
+        hostFrageTxt.gameObject.SetActive(!string.IsNullOrEmpty(temp.question));
 
         if (temp.mediaSize[0] > 0)
         {
