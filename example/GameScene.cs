@@ -95,16 +95,15 @@ public class GameScene
     public void Click(params string[] words)
     {
         int.TryParse(words[1], out int i);
-        Transform scoreboard = (Transform)fields["playerHostItemHolder"];
-        PlayerItemScript player = i < scoreboard.childCount ? scoreboard.GetChild(i).GetComponent<PlayerItemScript>() : null;
+        PlayerItemScript Player() => ((Transform)fields["playerHostItemHolder"]).GetChild(i).GetComponent<PlayerItemScript>();
         switch (words[0])
         {
             case "board": Find<BoardItemScript>(b => b.nameText.text == words[1]).Click(); break;
             case "tile": Find<BoardButtonScript>(b => b.collum == i && b.row == int.Parse(words[2])).Click(); break;
             case "header": Find<HeaderButtonScript>(h => h.collum == i).Click(); break;
-            case "give": player.GivePoints(); break;
-            case "lock": player.LockBuzzer(); break;
-            case "score": player.punkteInput.text = words[2]; player.PunkteChanged(); break;
+            case "give": Player().GivePoints(); break;
+            case "lock": Player().LockBuzzer(); break;
+            case "score": Player().punkteInput.text = words[2]; Player().PunkteChanged(); break;
             default: throw new FormatException();
         }
     }
@@ -136,8 +135,9 @@ public class GameScene
     public static bool Frame()
     {
         bool delivered = NetworkServer.Deliver();
-        if (!delivered) Thread.Sleep(5);
-        return MonoBehaviour.Frame() | delivered;
+        bool coroutines = MonoBehaviour.Frame();
+        if (coroutines && !delivered) Thread.Sleep(5);
+        return coroutines || delivered;
     }
 
     public static void RunFrames()
