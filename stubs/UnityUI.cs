@@ -39,6 +39,6 @@ namespace TMPro
 
     public class TMP_InputField : UnityEngine.Component
     {
-        public string text;
+        public string text = "";
     }
 }

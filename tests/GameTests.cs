@@ -36,11 +36,15 @@ public class GameTests
         GameScene player = new GameScene("player " + (players.Count + 1), false);
         players.Add(player);
         Run();
-        if (name == null) return player;
+        if (name != null) Submit(player, name);
+        return player;
+    }
+
+    private static void Submit(GameScene player, string name)
+    {
         ((TMP_InputField)player.fields["nameInput"]).text = name;
         player.manager.SubmitName();
         Run();
-        return player;
     }
 
     // host, Anna and Ben, the board chosen and started
@@ -121,9 +125,12 @@ public class GameTests
         host.Click("board", "Quiz");
         Join("Anna");
         Join("Ben");
+        GameScene waiting = Join();
+        Join("Dora");
+        Submit(waiting, "Carl");
         foreach (GameScene peer in Peers)
-            Assert.Equal(new[] { "Anna", "Ben" }, Items<PlayerItemScript>(peer, "playerLobbyItemHolder").Select(p => p.nameText.text));
-        Assert.Equal(new[] { 0, 1 }, players.Select(p => Private<int>(p, "playerID")));
+            Assert.Equal(new[] { "Anna", "Ben", "Dora", "Carl" }, Items<PlayerItemScript>(peer, "playerLobbyItemHolder").Select(p => p.nameText.text));
+        Assert.Equal(new[] { 0, 1, 3, 2 }, players.Select(p => Private<int>(p, "playerID")));
         Assert.All(players, p => Assert.Equal("Quiz", Text(p, "playerLobbyText")));
     }
 

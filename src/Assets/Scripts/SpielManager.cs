@@ -242,6 +242,7 @@ public class SpielManager : NetworkBehaviour, IManager
     [ClientRpc]
     void PlayerJoinedRPC(string _name)
     {
+        if (!isServer && myName == null) return;
         playerNames.Add(_name);
         playerPunkte.Add(0);
         GameObject temp = Instantiate(playerLobbyItemPrefab, playerLobbyItemHolder);
