@@ -160,7 +160,7 @@ public class SpielManager : NetworkBehaviour, IManager
 
     }
 
-    #region Lobby #=> 0
+    #region Lobby
 
     #region Started
 
@@ -459,7 +459,7 @@ public class SpielManager : NetworkBehaviour, IManager
         {
             for (int row = 0; row < board.rows; row++)
             {
-                //w??rends sendens lagert der Spieler die daten in die Question row col ab
+                //währends sendens lagert der Spieler die daten in die Question row col ab
                 for (int mediaIndex = 0; mediaIndex < 4; mediaIndex++)
                 {
                     
@@ -571,7 +571,7 @@ public class SpielManager : NetworkBehaviour, IManager
 
     #endregion
 
-    #region Board #=> 1
+    #region Board
 
     #region Buzzer
 
