@@ -284,8 +284,7 @@ public class SpielManager : NetworkBehaviour, IManager
             questions.Add(new List<Question>());
             for (int j = 0; j < board.rows; j++)
             {
-                var temp = BoardSaver.LoadQuestion("Q-" + i + "-" + j);
-                questions[i].Add(temp);
+                questions[i].Add(BoardSaver.LoadQuestion("Q-" + i + "-" + j));
             }
         }
         
@@ -367,9 +366,9 @@ public class SpielManager : NetworkBehaviour, IManager
         int row = board.rows;
         
         hostBoardHolder.GetComponent<GridLayoutGroup>().cellSize =
-            new Vector2(1300 / ((float)cat+0.5f), 700 / ((float)row+1.5f));
+            new Vector2(1300 / (cat+0.5f), 700 / (row+1.5f));
         hostBoardHolder.GetComponent<GridLayoutGroup>().spacing = 
-            new Vector2(1300 / (((float)cat+0.5f) * (cat-1) * 2), 700 / (((float)row+1.5f) * row * 2));
+            new Vector2(1300 / ((cat+0.5f) * (cat-1) * 2), 700 / ((row+1.5f) * row * 2));
         
         boardButtonScripts = new List<List<BoardButtonScript>>();
         for (int i = 0; i < cat; i++)
@@ -408,9 +407,9 @@ public class SpielManager : NetworkBehaviour, IManager
         int row = board.rows;
         
         playerBoardHolder.GetComponent<GridLayoutGroup>().cellSize =
-            new Vector2(1500 / ((float)cat+0.5f), 750 / ((float)row+1.5f));
+            new Vector2(1500 / (cat+0.5f), 750 / (row+1.5f));
         playerBoardHolder.GetComponent<GridLayoutGroup>().spacing = 
-            new Vector2(1500 / (((float)cat+0.5f) * (cat-1) * 2), 750 / (((float)row+1.5f) * row * 2));
+            new Vector2(1500 / ((cat+0.5f) * (cat-1) * 2), 750 / ((row+1.5f) * row * 2));
         
         boardButtonScripts = new List<List<BoardButtonScript>>();
         for (int i = 0; i < cat; i++)
@@ -466,11 +465,11 @@ public class SpielManager : NetworkBehaviour, IManager
                     if (questions[col][row].mediaSize[mediaIndex] > 0)
                     {
                         //das daten object in kleinere packet aufteilen
-                        byte[] object2;
-                        if (mediaIndex == 0) object2 = questions[col][row].image;
-                        else if (mediaIndex == 1) object2 = questions[col][row].audio;
-                        else if (mediaIndex == 2) object2 = questions[col][row].answerImage;
-                        else object2 = questions[col][row].answerAudio;
+                        byte[] mediaData;
+                        if (mediaIndex == 0) mediaData = questions[col][row].image;
+                        else if (mediaIndex == 1) mediaData = questions[col][row].audio;
+                        else if (mediaIndex == 2) mediaData = questions[col][row].answerImage;
+                        else mediaData = questions[col][row].answerAudio;
 
 
                         int length = questions[col][row].mediaSize[mediaIndex];
@@ -483,7 +482,7 @@ public class SpielManager : NetworkBehaviour, IManager
                             if (length > 500_000)
                             {
                                 byte[] temp = new byte[500_000];
-                                Array.Copy(object2, startIndex, temp, 0, 500_000);
+                                Array.Copy(mediaData, startIndex, temp, 0, 500_000);
                                 SendBigDataRPC(col, row, mediaIndex, startIndex, temp);
                                 length -= 500_000;
                                 startIndex += 500_000;
@@ -491,7 +490,7 @@ public class SpielManager : NetworkBehaviour, IManager
                             else
                             {
                                 byte[] temp = new byte[length];
-                                Array.Copy(object2, startIndex, temp, 0, length);
+                                Array.Copy(mediaData, startIndex, temp, 0, length);
                                 SendBigDataRPC(col, row, mediaIndex, startIndex, temp);
                                 length = 0;
                             }
