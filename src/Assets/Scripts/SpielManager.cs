@@ -419,12 +419,12 @@ public class SpielManager : NetworkBehaviour, IManager
             temp.nameText.text = board.categorieNames[i];
             temp.collum = i;
             for (int j = 0; j < row; j++)
-                {
-                    BoardButtonScript temp2 = Instantiate(questionPrefab,playerBoardHolder).GetComponent<BoardButtonScript>();
-                    boardButtonScripts[i].Add(temp2);
-                    temp2.background.color = questionActiveColor;
-                    temp2.wertTxt.text = questions[i][j].wert.ToString();
-                    temp2.collum = i;
+            {
+                BoardButtonScript temp2 = Instantiate(questionPrefab,playerBoardHolder).GetComponent<BoardButtonScript>();
+                boardButtonScripts[i].Add(temp2);
+                temp2.background.color = questionActiveColor;
+                temp2.wertTxt.text = questions[i][j].wert.ToString();
+                temp2.collum = i;
                 temp2.row = j;
             }
         }
