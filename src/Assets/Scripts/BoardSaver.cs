@@ -20,9 +20,9 @@ public static class BoardSaver
     public static Question LoadQuestion(string name)
     {
         Question question = JsonUtility.FromJson<Question>(File.ReadAllText(boardDirectory + "/" + name + ".json"));
-        byte[][] media = new byte[4][];
-        question.mediaSize = new int[4];
-        for (int i = 0; i < 4; i++)
+        byte[][] media = new byte[mediaNames.Length][];
+        question.mediaSize = new int[mediaNames.Length];
+        for (int i = 0; i < mediaNames.Length; i++)
         {
             string path = boardDirectory + "/" + name + "." + mediaNames[i];
             if (File.Exists(path))
